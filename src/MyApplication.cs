@@ -33,8 +33,8 @@ namespace Droid.PomodoroTimer
             // PersistenceService must already be assigned above, because the statistics service is
             // built from it.
             ServicesRepository.StatisticService = new StatisticService(ServicesRepository.PersistenceService);
-            ServicesRepository.CategoryManager = new CategoryManager();
-            ServicesRepository.TaskManager = new TaskManager();
+            ServicesRepository.CategoryManager = new CategoryManager(ServicesRepository.PersistenceService);
+            ServicesRepository.TaskManager = new TaskManager(ServicesRepository.PersistenceService);
             ServicesRepository.InteruptionService = new InteruptionService();
             ServicesRepository.PurchaseService = new PurchaseService();
             ServicesRepository.NotificationService = new NotificationService();

@@ -590,7 +590,7 @@ namespace Droid.PomodoroTimer.Services
             var powerManager = (PowerManager)GetSystemService(Context.PowerService);
             var onstartWakeLock = powerManager.NewWakeLock(WakeLockFlags.Partial, "MyWakeLockOnStart");
             onstartWakeLock.Acquire();
-            Task.Run(() =>
+            System.Threading.Tasks.Task.Run(() =>
             {
                 System.Threading.Thread.Sleep(60000);
                 onstartWakeLock.Release();
@@ -856,7 +856,7 @@ namespace Droid.PomodoroTimer.Services
             var sessionCompletedWakeLock = powerManager.NewWakeLock(WakeLockFlags.Partial, "MyWakeLockOnStart");
             sessionCompletedWakeLock.Acquire();
 
-            Task.Run(() =>
+            System.Threading.Tasks.Task.Run(() =>
             {
                 System.Threading.Thread.Sleep(5000);
                 sessionCompletedWakeLock.Release();

@@ -197,7 +197,7 @@ namespace Droid.PomodoroTimer.Services
             }
         }
 
-        public void RecordPomodoro(int numberOfSeconds, bool completed)
+        public void RecordPomodoro(int numberOfSeconds, bool completed, int interuptTime)
         {
             var analyticService = IoCService.Container.Resolve<AnalyticsService>();
             // These checks only report to analytics; execution continues and the lock still runs
@@ -223,6 +223,7 @@ namespace Droid.PomodoroTimer.Services
                     Date = DateTime.Now,
                     IsPomodoro = true,
                     NumberOfSeconds = numberOfSeconds,
+                    InteruptionTime = interuptTime,
                     TaskId = SharedPreferencesService.LoadPreference(Application.Context, "CurrentTaskId", null)
                 };
                 this.records.Add(statisticRecord);

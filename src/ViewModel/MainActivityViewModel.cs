@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Runtime.CompilerServices;
 using Droid.PomodoroTimer.Services;
-using Shared.PomodoroTimer.ServicesRepository;
+using static Shared.PomodoroTimer.ServicesRepository;
 
 namespace Droid.PomodoroTimer.ViewModel
 {

@@ -67,16 +67,17 @@ namespace Droid.PomodoroTimer.Activities.About
 			string helpusTranslate = this.Resources.GetString(Resource.String.helpusTranslate);
 			string followUs = this.Resources.GetString(Resource.String.followUs);
 			string thirdPartyLicense = this.Resources.GetString(Resource.String.thirdPartyLicense);
-			// The click switch dispatches on each entry's index in this array, so reordering,
-			// adding or removing entries changes which action a tap runs.
+			// In the click switch's order (0 contact, 1 rate, 2 donate, 3 follow us, 4 translate,
+			// 5 walkthrough, 6 licences): reordering, adding or removing entries changes which
+			// action a tap runs.
 			items = new string[]
 			{
 				contact,
-				walkthrough,
-				donate,
-				helpusTranslate,
 				rateTheApp,
+				donate,
 				followUs,
+				helpusTranslate,
+				walkthrough,
 				thirdPartyLicense
 			};
 

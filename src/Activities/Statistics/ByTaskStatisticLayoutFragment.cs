@@ -163,19 +163,17 @@ namespace Droid.PomodoroTimer.Activities.Statistics
 
 			var chartSourceList = new ObservableArrayList();
 
-			var orderedStatistics = statistics.OrderByDescending(s => s.TotalHours);
+			var orderedStatistics = statistics.OrderByDescending(s => s.TotalHours).ToList();
 
 			// The chart shows at most six entries; the list below still shows every entry.
 			for(int i = 0; i < 6; i++)
 			{
 				if (orderedStatistics.Count() > i)
 				{
-					// Indexes the unordered statistics, not orderedStatistics, so colours and
-					// slices follow creation order; only the count comes from the ordered
-					// sequence.
-					statistics[i].Color = (int)colorsList[i];
+					// Takes the six largest entries, largest first, each coloured in order.
+					orderedStatistics[i].Color = (int)colorsList[i];
 
-					chartSourceList.Add(new ChartDataPoint(statistics[i].Name, statistics[i].TotalHours));
+					chartSourceList.Add(new ChartDataPoint(orderedStatistics[i].Name, orderedStatistics[i].TotalHours));
 				}
 			}
 

@@ -1,0 +1,6 @@
+namespace Droid.PomodoroTimer.Services
+{
+    public class AndroidBrainFocusWorkflowController
+    {
+    }
+}

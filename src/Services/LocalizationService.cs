@@ -1,0 +1,11 @@
+using Android.Content;
+
+namespace Droid.PomodoroTimer.Services
+{
+    public class LocalizationService
+    {
+        public LocalizationService(Context context)
+        {
+        }
+    }
+}
