@@ -185,15 +185,15 @@ static class Program
                 Console.WriteLine($"  {preference.Key}  \"{preference.Title}\" = {preference.Text}");
             }
         }
-        if (Device.OpenDialog is AlertDialog alert)
+        if (Device.OpenDialog is DatePickerDialog picker)
+        {
+            Console.WriteLine($"  date picker: {picker.Date:yyyy-MM-dd}");
+        }
+        else if (Device.OpenDialog is AlertDialog alert)
         {
             var edit = alert.ContentView == null ? null : Views(alert.ContentView).OfType<EditText>().FirstOrDefault();
             Console.WriteLine($"  dialog: \"{alert.Title}\" \"{alert.Message}\"" + (edit == null ? "" : $" [{edit.Text}]")
                 + $" ({alert.PositiveText}/{alert.NegativeText})");
-        }
-        else if (Device.OpenDialog is DatePickerDialog picker)
-        {
-            Console.WriteLine($"  date picker: {picker.Date:yyyy-MM-dd}");
         }
         foreach (var notification in Device.Notifications.OrderBy(n => n.Key))
         {

@@ -33,7 +33,7 @@ namespace Android.App
         public void SetContentView(View view) => ContentView = view;
         public T FindViewById<T>(int id) where T : View => ContentView?.FindViewById<T>(id);
 
-        public void RunOnUiThread(Action action) => Device.Do(action);
+        public void RunOnUiThread(Action action) => Device.Post(action);
 
         public void Finish() => Device.Finish(this);
         protected internal virtual void OnCreate(Bundle savedInstanceState) { }

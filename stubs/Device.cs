@@ -55,20 +55,20 @@ namespace Android.App
         public static InterruptionFilter InterruptionFilter { get; set; } = InterruptionFilter.All;
         public static int Vibrations { get; internal set; }
         public static int SoundsPlayed { get; internal set; }
-        public static int HeldWakeLocks => Locked(() => HeldLocks.Count);
+        public static int HeldWakeLocks => Data(() => HeldLocks.Count);
 
         // The package shown: ours, another app's, or null at home.
         public static string ForegroundPackage { get; private set; }
         public static Activity CurrentActivity => Locked(() => ForegroundPackage == PackageName ? Top : null);
         public static IReadOnlyList<Activity> Activities => Locked(() => activities.ToList());
         public static Dialog OpenDialog => Locked(() => dialogs.LastOrDefault());
-        public static IReadOnlyDictionary<int, Notification> Notifications => Locked(() => new Dictionary<int, Notification>(notifications));
+        public static IReadOnlyDictionary<int, Notification> Notifications => Data(() => new Dictionary<int, Notification>(notifications));
         public static IReadOnlyList<Intent> SentIntents => Locked(() => sentIntents.ToList());
-        public static IReadOnlyList<string> Log => Locked(() => log.ToList());
+        public static IReadOnlyList<string> Log => Data(() => log.ToList());
         public static IReadOnlyList<PendingAlarm> Alarms => Locked(() => alarms.ToList());
 
         // The last views handed to AppWidgetManager, by provider class name.
-        public static IReadOnlyDictionary<string, RemoteViews> Widgets => Locked(() => new Dictionary<string, RemoteViews>(widgets));
+        public static IReadOnlyDictionary<string, RemoteViews> Widgets => Data(() => new Dictionary<string, RemoteViews>(widgets));
         internal static string PackageName => AppAssembly?.GetName().Name.ToLowerInvariant();
 
         static Assembly AppAssembly => appAssembly ??= AppDomain.CurrentDomain.GetAssemblies()
@@ -92,6 +92,47 @@ namespace Android.App
             }
         }
 
+        // What the device keeps beside the screen (preferences, notifications, log...) has its own lock, so a
+        // worker thread never waits for the UI thread.
+        static readonly object data = new();
+
+        internal static T Data<T>(Func<T> read)
+        {
+            lock (data)
+            {
+                return read();
+            }
+        }
+
+        internal static void Data(Action action)
+        {
+            lock (data)
+            {
+                action();
+            }
+        }
+
+        // As Android's runOnUiThread: at once on the UI thread, else posted to it.
+        internal static void Post(Action action)
+        {
+            if (Monitor.IsEntered(UiLock))
+            {
+                action();
+                return;
+            }
+            ThreadPool.QueueUserWorkItem(_ => Do(() =>
+            {
+                try
+                {
+                    action();
+                }
+                catch (Exception e)
+                {
+                    AddLog("E/AndroidRuntime: " + e);
+                }
+            }));
+        }
+
         static string Folder(string folder)
         {
             folder ??= Environment.GetEnvironmentVariable("APP_DATA");
@@ -103,6 +144,7 @@ namespace Android.App
         public static void Reset(string dataFolder = null)
         {
             lock (UiLock)
+            lock (data)
             {
                 alarms.ForEach(a => a.Timer?.Dispose());
                 alarms.Clear();
@@ -168,25 +210,25 @@ namespace Android.App
 
         internal static Java.Lang.Object SystemService(string name) => systemServices.GetValueOrDefault(name);
 
-        internal static ISharedPreferences SharedPreferences(string name) => Locked(() => preferences.TryGetValue(name, out var shared) ? shared
+        internal static ISharedPreferences SharedPreferences(string name) => Data(() => preferences.TryGetValue(name, out var shared) ? shared
             : preferences[name] = new SharedPreferences(Path.Combine(DataFolder, "shared_prefs", name + ".xml")));
 
         internal static int AddLog(string line)
         {
-            Do(() => log.Add(line));
+            Data(() => log.Add(line));
             return line.Length;
         }
 
-        internal static void Notify(int id, Notification notification) => Do(() => notifications[id] = notification);
-        internal static void CancelNotification(int id) => Do(() => notifications.Remove(id));
-        internal static void CancelAllNotifications() => Do(notifications.Clear);
+        internal static void Notify(int id, Notification notification) => Data(() => notifications[id] = notification);
+        internal static void CancelNotification(int id) => Data(() => notifications.Remove(id));
+        internal static void CancelAllNotifications() => Data(notifications.Clear);
         internal static void ShowDialog(Dialog dialog) => Do(() => { dialogs.Remove(dialog); dialogs.Add(dialog); });
         internal static void DismissDialog(Dialog dialog) => Do(() => dialogs.Remove(dialog));
-        internal static void UpdateWidget(string provider, RemoteViews views) => Do(() => widgets[provider] = views);
+        internal static void UpdateWidget(string provider, RemoteViews views) => Data(() => widgets[provider] = views);
 
         // The packages brought to the foreground in [beginTime, endTime), oldest first.
         internal static List<string> ForegroundEvents(long beginTime, long endTime) =>
-            Locked(() => usageEvents.Where(e => e.Time >= beginTime && e.Time < endTime).Select(e => e.Package).ToList());
+            Data(() => usageEvents.Where(e => e.Time >= beginTime && e.Time < endTime).Select(e => e.Package).ToList());
 
         // Activities
 
@@ -242,7 +284,7 @@ namespace Android.App
         {
             if (ForegroundPackage != PackageName)
             {
-                usageEvents.Add((Java.Lang.JavaSystem.CurrentTimeMillis(), PackageName));
+                Data(() => usageEvents.Add((Java.Lang.JavaSystem.CurrentTimeMillis(), PackageName)));
                 ForegroundPackage = PackageName;
             }
         }
@@ -343,7 +385,7 @@ namespace Android.App
         // The user switches to a package (ours or another app's); the usage stats record it.
         public static void BringToForeground(string package) => Do(() =>
         {
-            usageEvents.Add((Java.Lang.JavaSystem.CurrentTimeMillis(), package));
+            Data(() => usageEvents.Add((Java.Lang.JavaSystem.CurrentTimeMillis(), package)));
             if (package != PackageName)
             {
                 Pause(Top);
@@ -397,7 +439,7 @@ namespace Android.App
             bindings.Where(b => b.Value.Service == service).Select(b => b.Key).ToList().ForEach(c => bindings.Remove(c));
             if (service.ForegroundId is int id)
             {
-                notifications.Remove(id);
+                Data(() => notifications.Remove(id));
             }
         }
 

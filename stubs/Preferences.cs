@@ -120,21 +120,21 @@ namespace Android.Preferences
             }
         }
 
-        public IDictionary<string, object> All => Device.Locked(() => new Dictionary<string, object>(map));
-        public bool Contains(string key) => Device.Locked(() => map.ContainsKey(key));
+        public IDictionary<string, object> All => Device.Data(() => new Dictionary<string, object>(map));
+        public bool Contains(string key) => Device.Data(() => map.ContainsKey(key));
 
         public string GetString(string key, string defValue) => Get(key, defValue);
         public int GetInt(string key, int defValue) => Get(key, defValue);
         public bool GetBoolean(string key, bool defValue) => Get(key, defValue);
 
         // A value stored under another type throws, as on Android.
-        T Get<T>(string key, T defValue) => Device.Locked(() => !map.TryGetValue(key, out var value) ? defValue
+        T Get<T>(string key, T defValue) => Device.Data(() => !map.TryGetValue(key, out var value) ? defValue
             : value is T typed ? typed : throw new Java.Lang.ClassCastException(value.GetType().Name + " cannot be cast to " + typeof(T).Name));
 
         public ISharedPreferencesEditor Edit() => new Editor(this);
 
         // Applies the changes (a null value removes its key) and writes the file.
-        void Write(Dictionary<string, object> changes) => Device.Do(() =>
+        void Write(Dictionary<string, object> changes) => Device.Data(() =>
         {
             foreach (var change in changes)
             {

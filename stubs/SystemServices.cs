@@ -121,15 +121,15 @@ namespace Android.OS
         {
             int count;
 
-            public bool IsHeld => Device.Locked(() => count > 0);
+            public bool IsHeld => Device.Data(() => count > 0);
 
-            public void Acquire() => Device.Do(() =>
+            public void Acquire() => Device.Data(() =>
             {
                 count++;
                 Device.HeldLocks.Add(this);
             });
 
-            public void Release() => Device.Do(() =>
+            public void Release() => Device.Data(() =>
             {
                 if (count == 0)
                 {
@@ -145,7 +145,7 @@ namespace Android.OS
 
     public class Vibrator : Java.Lang.Object
     {
-        public void Vibrate(long milliseconds) => Device.Do(() => Device.Vibrations++);
+        public void Vibrate(long milliseconds) => Device.Data(() => Device.Vibrations++);
     }
 }
 
@@ -213,7 +213,7 @@ namespace Android.Media
         public static MediaPlayer Create(Context context, int resid) =>
             Device.ResourceFile("raw", Device.ResourceName("Raw", resid)) == null ? null : new MediaPlayer();
 
-        public void Start() => Device.Do(() => Device.SoundsPlayed++);
+        public void Start() => Device.Data(() => Device.SoundsPlayed++);
     }
 }
 

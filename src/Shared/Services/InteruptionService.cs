@@ -10,11 +10,6 @@ namespace Shared.PomodoroTimer.Services
         private TimeSpan interuptionTime;
         private DateTime? interuptedSince;
 
-        public bool IsInterupted
-        {
-            get { return this.interuptedSince != null; }
-        }
-
         public void ToggleInteruption()
         {
             if (this.interuptedSince == null)
