@@ -201,7 +201,7 @@ static class Program
         }
         foreach (var sent in Device.SentIntents)
         {
-            Console.WriteLine($"  sent to another app: {sent.Action} {sent.Data} {string.Join(" ", sent.Extras?.KeySet().Select(k => k + "=" + sent.Extras.Get(k)) ?? new string[0])}");
+            Console.WriteLine($"  sent to another app: {sent}");
         }
         Console.WriteLine($"  device: do-not-disturb {Device.InterruptionFilter}, wake locks {Device.HeldWakeLocks}, vibrations {Device.Vibrations}, sounds {Device.SoundsPlayed}");
     }
@@ -211,7 +211,8 @@ static class Program
         var name = Device.IdName(view.Id);
         if (name != null || view is TextView)
         {
-            var text = view is TextView t ? $" \"{t.Text}\"" : view is ProgressBar p ? $" {p.Progress}/{p.Max}" : "";
+            var text = view is TextView t ? $" \"{t.Text}\"" : view is ProgressBar p ? $" {p.Progress}/{p.Max}"
+                : view is Android.Webkit.WebView w ? $" {w.Url} \"{w.Title}\"" : "";
             var hidden = view.Visibility == ViewStates.Visible ? "" : " hidden";
             Console.WriteLine($"{indent}{name ?? "-"} {view.GetType().Name}{text}{hidden}");
         }

@@ -178,6 +178,8 @@ namespace Android.App
                     Reset();
                 }
                 appAssembly = app;
+                // The app parks pool threads in long sleeps (wake-lock releases); spare ones keep the ticks on time.
+                ThreadPool.SetMinThreads(64, 64);
                 var type = app.GetTypes().First(t => t.IsDefined(typeof(ApplicationAttribute)));
                 var application = (Application)Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,
                     null, new object[] { IntPtr.Zero, JniHandleOwnership.DoNotTransfer }, null);

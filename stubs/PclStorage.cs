@@ -1,6 +1,5 @@
 // Stand-in for the PCLStorage library: the same calls doing real file work with System.IO in the device's data folder.
 using System.IO;
-using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
 
@@ -17,11 +16,11 @@ namespace PCLStorage
 
     public interface IFolder
     {
-        Task<ExistenceCheckResult> CheckExistsAsync(string name, CancellationToken cancellationToken = default);
+        Task<ExistenceCheckResult> CheckExistsAsync(string name);
 
-        Task<IFile> GetFileAsync(string name, CancellationToken cancellationToken = default);
+        Task<IFile> GetFileAsync(string name);
 
-        Task<IFile> CreateFileAsync(string desiredName, CreationCollisionOption option, CancellationToken cancellationToken = default);
+        Task<IFile> CreateFileAsync(string desiredName, CreationCollisionOption option);
     }
 
     public interface IFile
@@ -52,15 +51,15 @@ namespace PCLStorage
 
             string Child(string name) => Path.Combine(path, name);
 
-            public Task<ExistenceCheckResult> CheckExistsAsync(string name, CancellationToken cancellationToken = default) =>
+            public Task<ExistenceCheckResult> CheckExistsAsync(string name) =>
                 Task.FromResult(File.Exists(Child(name)) ? ExistenceCheckResult.FileExists
                     : Directory.Exists(Child(name)) ? ExistenceCheckResult.FolderExists : ExistenceCheckResult.NotFound);
 
-            public Task<IFile> GetFileAsync(string name, CancellationToken cancellationToken = default) =>
+            public Task<IFile> GetFileAsync(string name) =>
                 File.Exists(Child(name)) ? Task.FromResult<IFile>(new LocalFile(Child(name)))
                     : Task.FromException<IFile>(new FileNotFoundException("File does not exist: " + Child(name)));
 
-            public Task<IFile> CreateFileAsync(string desiredName, CreationCollisionOption option, CancellationToken cancellationToken = default)
+            public Task<IFile> CreateFileAsync(string desiredName, CreationCollisionOption option)
             {
                 var file = Child(desiredName);
                 if (option == CreationCollisionOption.ReplaceExisting || !File.Exists(file))
@@ -81,8 +80,14 @@ namespace PCLStorage
                 this.path = path;
             }
 
-            public Task<string> ReadAllTextAsync() => File.ReadAllTextAsync(path);
-            public Task WriteAllTextAsync(string contents) => File.WriteAllTextAsync(path, contents);
+            // Done at once: the app blocks on these, and a busy thread pool would stall them.
+            public Task<string> ReadAllTextAsync() => Task.FromResult(File.ReadAllText(path));
+
+            public Task WriteAllTextAsync(string contents)
+            {
+                File.WriteAllText(path, contents);
+                return Task.CompletedTask;
+            }
         }
     }
 }
