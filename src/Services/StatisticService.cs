@@ -28,6 +28,7 @@ namespace Droid.PomodoroTimer.Services
         {
             lock (LockRecords)
             {
+                this.LoadStatistics();
                 this.records.Add(statisticRecord);
                 this.Save();
             }
@@ -522,6 +523,7 @@ namespace Droid.PomodoroTimer.Services
         {
             lock (LockRecords)
             {
+                this.LoadStatistics();
                 this.records.Clear();
                 this.Save();
             }
