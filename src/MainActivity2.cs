@@ -1,3 +1,4 @@
+using System;
 using Android.App;
 using Android.Content;
 using Android.OS;
@@ -16,6 +17,7 @@ namespace Droid.PomodoroTimer
 	public class MainActivity2 : BaseActivity, IServiceConnection
 	{
 		MainActivityViewModel viewModel;
+		PomodoroTimerService timerService;
 		TextView minutesTextView;
 		TextView secondsTextView;
 		ProgressBar timerProgressBar;
@@ -98,9 +100,30 @@ namespace Droid.PomodoroTimer
 
 		public void OnServiceConnected(ComponentName name, IBinder service)
 		{
-			var timerService = ((PomodoroTimerServiceBinder)service).GetPomodoroTimerService();
-			timerService.StatusChanged += (s, e) => RunOnUiThread(Update);
-			timerService.SecondPassed += (s, e) => RunOnUiThread(Update);
+			timerService = ((PomodoroTimerServiceBinder)service).GetPomodoroTimerService();
+			timerService.StatusChanged += OnTimerChanged;
+			timerService.SecondPassed += OnSecondPassed;
+		}
+
+		void OnTimerChanged(object sender, EventArgs e)
+		{
+			RunOnUiThread(Update);
+		}
+
+		void OnSecondPassed(object sender, TimeSpan e)
+		{
+			RunOnUiThread(Update);
+		}
+
+		protected override void OnDestroy()
+		{
+			if (timerService != null)
+			{
+				timerService.StatusChanged -= OnTimerChanged;
+				timerService.SecondPassed -= OnSecondPassed;
+			}
+			UnbindService(this);
+			base.OnDestroy();
 		}
 
 		public void OnServiceDisconnected(ComponentName name)
