@@ -103,6 +103,17 @@ namespace Droid.PomodoroTimer
 			timerService = ((PomodoroTimerServiceBinder)service).GetPomodoroTimerService();
 			timerService.StatusChanged += OnTimerChanged;
 			timerService.SecondPassed += OnSecondPassed;
+			timerService.Completed += OnTimerChanged;
+			timerService.Stopped += OnStopped;
+		}
+
+		/// <summary>
+		/// A subscriber to Stopped stops the timer itself (a sent STOP raises no StatusChanged).
+		/// </summary>
+		void OnStopped(object sender, EventArgs e)
+		{
+			timerService.Stop();
+			RunOnUiThread(Update);
 		}
 
 		void OnTimerChanged(object sender, EventArgs e)
@@ -121,6 +132,8 @@ namespace Droid.PomodoroTimer
 			{
 				timerService.StatusChanged -= OnTimerChanged;
 				timerService.SecondPassed -= OnSecondPassed;
+				timerService.Completed -= OnTimerChanged;
+				timerService.Stopped -= OnStopped;
 			}
 			UnbindService(this);
 			base.OnDestroy();

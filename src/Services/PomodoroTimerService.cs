@@ -702,6 +702,7 @@ namespace Droid.PomodoroTimer.Services
                     this.IsInLongBreak = pref.GetBoolean(prefs_IsLongBreakStarted, false);
                     this.IsPaused = pref.GetBoolean(prefs_IsPomodoroPaused, false);
                     var timeLeft = pref.GetInt(prefs_TimeLeftInSec, 0);
+                    addTimeCount = ServicesRepository.ConfigurationService.LoadConfiguration(prefs_AddTimeCount, 0);
                     if (InProgress)
                     {
                         analyticsService.TrackAction("ServiceRestarted_InProgress");
