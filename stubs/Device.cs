@@ -185,6 +185,10 @@ namespace Android.App
                     null, new object[] { IntPtr.Zero, JniHandleOwnership.DoNotTransfer }, null);
                 Application.Context = application;
                 application.OnCreate();
+                if (File.Exists(StickyFile))
+                {
+                    File.ReadAllLines(StickyFile).ToList().ForEach(name => RestartService(Type.GetType(name)));
+                }
                 StartActivity(new Intent(application, app.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)));
                 return application;
             }
@@ -415,7 +419,7 @@ namespace Android.App
         {
             var service = services.GetValueOrDefault(intent.Component.Type) ?? Create(intent.Component.Type);
             service.Started = true;
-            service.OnStartCommand(intent, 0, ++startId);
+            Remember(service, service.OnStartCommand(intent, 0, ++startId) == StartCommandResult.Sticky);
             return intent.Component;
         });
 
@@ -435,8 +439,23 @@ namespace Android.App
             return true;
         });
 
+        // Android restarts a started sticky service after its process died; the device keeps their names in its folder.
+        static string StickyFile => Path.Combine(DataFolder, "sticky_services");
+
+        static void Remember(Service service, bool sticky)
+        {
+            var names = File.Exists(StickyFile) ? File.ReadAllLines(StickyFile).ToList() : new List<string>();
+            names.Remove(service.GetType().AssemblyQualifiedName);
+            if (sticky && services.ContainsValue(service))
+            {
+                names.Add(service.GetType().AssemblyQualifiedName);
+            }
+            File.WriteAllLines(StickyFile, names);
+        }
+
         static void Forget(Service service)
         {
+            Remember(service, false);
             services.Remove(service.GetType());
             bindings.Where(b => b.Value.Service == service).Select(b => b.Key).ToList().ForEach(c => bindings.Remove(c));
             if (service.ForegroundId is int id)
@@ -485,7 +504,7 @@ namespace Android.App
             }
             var service = Create(type);
             service.Started = true;
-            service.OnStartCommand(null, StartCommandFlags.Retry, ++startId);
+            Remember(service, service.OnStartCommand(null, StartCommandFlags.Retry, ++startId) == StartCommandResult.Sticky);
         });
 
         // Alarms: one per equal PendingIntent, a new one replacing the old; each fires on a timer when due.
