@@ -13,11 +13,10 @@ namespace Android.OS
     {
         readonly Dictionary<string, object> values = new();
         internal void Put(string key, object value) => values[key] = value;
+        public object Get(string key) => values.TryGetValue(key, out var value) ? value : null;
 
         // As on Android, a value of another type reads as null.
         public string GetString(string key) => values.TryGetValue(key, out var value) ? value as string : null;
-        public ICollection<string> KeySet() => values.Keys;
-        public object Get(string key) => values.TryGetValue(key, out var value) ? value : null;
 
         public override string ToString() =>
             "Bundle[{" + string.Join(", ", values.Select(v => v.Key + "=" + (v.Value is string[] a ? "[" + string.Join(", ", a) + "]" : v.Value))) + "}]";

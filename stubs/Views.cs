@@ -29,10 +29,6 @@ namespace Android.Views
         public ViewStates Visibility { get; set; }
         public bool Enabled { get; set; } = true;
         public ViewGroup Parent { get; internal set; }
-        public int PaddingLeft { get; private set; }
-        public int PaddingTop { get; private set; }
-        public int PaddingRight { get; private set; }
-        public int PaddingBottom { get; private set; }
 
         public event EventHandler Click;
 
@@ -42,8 +38,9 @@ namespace Android.Views
             return Click != null;
         }
 
-        public void SetPadding(int left, int top, int right, int bottom) =>
-            (PaddingLeft, PaddingTop, PaddingRight, PaddingBottom) = (left, top, right, bottom);
+        public void SetPadding(int left, int top, int right, int bottom)
+        {
+        }
 
         public T FindViewById<T>(int id) where T : View => id == NoId ? null : (T)Find(id);
         internal virtual View Find(int id) => Id == id ? this : null;
