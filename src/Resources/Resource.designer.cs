@@ -18,7 +18,6 @@ namespace Droid.PomodoroTimer
 		public partial class Color
 		{
 			public const int colorAccent = 2130771968;
-			public const int colorPrimary = 2130771969;
 		}
 
 		public partial class Drawable
