@@ -20,6 +20,7 @@ namespace Droid.PomodoroTimer
 		PomodoroTimerService timerService;
 		TextView minutesTextView;
 		TextView secondsTextView;
+		TextView workIndicatorTextView, breakIndicatorTextView;
 		ProgressBar timerProgressBar;
 		Button startButton, breakButton, longBreakButton, stopButton, pauseButton, resumeButton, skipButton, plusOneButton, interruptionButton;
 
@@ -38,6 +39,8 @@ namespace Droid.PomodoroTimer
 			minutesTextView = FindViewById<TextView>(Resource.Id.minutesTextView);
 			secondsTextView = FindViewById<TextView>(Resource.Id.secondsTextView);
 			timerProgressBar = FindViewById<ProgressBar>(Resource.Id.timerProgressBar);
+			workIndicatorTextView = FindViewById<TextView>(Resource.Id.workIndicatorTextView);
+			breakIndicatorTextView = FindViewById<TextView>(Resource.Id.breakIndicatorTextView);
 
 			startButton = TimerButton(Resource.Id.startButton, PomodoroTimerService.PomodoroAction);
 			breakButton = TimerButton(Resource.Id.breakButton, PomodoroTimerService.BreakAction);
@@ -91,6 +94,8 @@ namespace Droid.PomodoroTimer
 			Show(skipButton, viewModel.SkipBreakVisible);
 			Show(plusOneButton, viewModel.PlusOneVisible);
 			Show(interruptionButton, viewModel.InteruptionVisible);
+			Show(workIndicatorTextView, viewModel.WorkIndicatorVisible);
+			Show(breakIndicatorTextView, viewModel.BreakIndicatorVisible);
 		}
 
 		static void Show(View view, bool visible)

@@ -18,6 +18,8 @@ namespace Droid.PomodoroTimer.Tests
 
         static string Shown => Ui(() => string.Join(" ", Buttons.Where(b => Find<View>(b + "Button").Visibility == ViewStates.Visible)));
 
+        static string Indicator => Ui(() => string.Join(" ", new[] { "work", "break" }.Where(i => Find<View>(i + "IndicatorTextView").Visibility == ViewStates.Visible)));
+
         static string Counters => Ui(() => Find<TextView>("minutesTextView").Text + ":" + Find<TextView>("secondsTextView").Text);
 
         static int Progress => Ui(() => Find<ProgressBar>("timerProgressBar").Progress);
@@ -53,8 +55,10 @@ namespace Droid.PomodoroTimer.Tests
         [Fact]
         public void RunningWorkFollowsTheClockAndHoldsWhenPaused()
         {
+            Assert.Equal("work", Indicator);
             Tap("startButton");
             Assert.Equal(Running, Shown);
+            Assert.Equal("work", Indicator);
             Assert.StartsWith("24:", Counters);
             Assert.InRange(Progress, 99, 100);
             var before = Counters;
@@ -76,6 +80,7 @@ namespace Droid.PomodoroTimer.Tests
             Assert.StartsWith("25:", Counters);
             Tap("skipButton");
             Assert.True(Timer.IsInBreak);
+            Assert.Equal("break", Indicator);
             Tap("stopButton");
             Assert.Equal("start break", Shown);
         }

@@ -30,6 +30,7 @@ namespace Droid.PomodoroTimer
 			public const int addCategoryButton = 2130903040;
 			public const int averageTextView = 2130903041;
 			public const int breakButton = 2130903042;
+			public const int breakIndicatorTextView = 2130903076;
 			public const int categoriesRecyclerView = 2130903043;
 			public const int categoryDeleteButton = 2130903044;
 			public const int categoryNameTextView = 2130903045;
@@ -63,6 +64,7 @@ namespace Droid.PomodoroTimer
 			public const int webView1 = 2130903073;
 			public const int widgetStatusTextView = 2130903074;
 			public const int widgetTimeTextView = 2130903075;
+			public const int workIndicatorTextView = 2130903077;
 		}
 
 		public partial class Layout
