@@ -204,6 +204,12 @@ static class Program
             Console.WriteLine($"  sent to another app: {sent}");
         }
         Console.WriteLine($"  device: do-not-disturb {Device.InterruptionFilter}, wake locks {Device.HeldWakeLocks}, vibrations {Device.Vibrations}, sounds {Device.SoundsPlayed}");
+        foreach (var widget in Device.Widgets.OrderBy(w => w.Key))
+        {
+            var views = Views(LayoutInflater.From(Application.Context).Inflate(widget.Value.LayoutId, null, false));
+            var texts = views.Where(v => widget.Value.Texts.ContainsKey(v.Id)).Select(v => widget.Value.Texts[v.Id]);
+            Console.WriteLine($"  widget {widget.Key.Split('.').Last()}: {string.Join(" ", texts)}");
+        }
     }
 
     static void PrintView(View view, string indent)
