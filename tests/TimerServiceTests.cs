@@ -96,6 +96,11 @@ namespace Droid.PomodoroTimer.Tests
             Assert.True(Timer.InProgress && !Timer.IsPaused);
             Assert.StartsWith("Work - ", Note(12345));
             Assert.InRange((Device.Alarms.Single(Completion).Due - end).TotalSeconds, 598, 602);
+            Tap("pauseButton");
+            Set(S.prefs_PauseAt, "garbled");
+            Tap("resumeButton");
+            Assert.False(Timer.InProgress || Timer.IsPaused);
+            Assert.Empty(Device.Alarms);
         }
 
         [Fact]
@@ -277,7 +282,10 @@ namespace Droid.PomodoroTimer.Tests
             {
                 Send(S.PauseAction);
             }
+            var locks = Device.HeldWakeLocks;
             Send(end);
+            // The sent intent holds one more lock for a minute; the ended session's lock is released.
+            Assert.Equal(locks + (next == "" ? 0 : 1), Device.HeldWakeLocks);
             var record = Stats.Single();
             Assert.False(record.Completed);
             Assert.Equal(start == S.PomodoroAction, record.IsPomodoro);

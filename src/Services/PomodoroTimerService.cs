@@ -184,6 +184,7 @@ namespace Droid.PomodoroTimer.Services
                 {
                     analyticsService.TrackException($"PomododoroTimerService: SessionsShouldStopAt was not. Value: {pref.GetString(PomodoroTimerService.prefs_ShouldStopAt, "None")}");
                     Stop();
+                    return;
                 }
 
             }
@@ -191,6 +192,7 @@ namespace Droid.PomodoroTimer.Services
             {
                 analyticsService.TrackException($"PomododoroTimerService: PauseAt was not. Value: {pref.GetString(prefs_PauseAt, "None")}");
                 Stop();
+                return;
             }
             ServicesRepository.ConfigurationService.SaveConfiguration(PomodoroTimerService.prefs_IsInProgress, true);
             ServicesRepository.ConfigurationService.SaveConfiguration(PomodoroTimerService.prefs_IsPomodoroPaused, false);
@@ -252,6 +254,12 @@ namespace Droid.PomodoroTimer.Services
             // A partial wake lock keeps the CPU running so the one-second ticker keeps firing with
             // the screen off. It is taken only for sessions of 9 minutes or less, or for work
             // sessions with the ticking sound. Reset releases it.
+            // A skip or a new start comes without Reset, so the lock of the session it replaces is
+            // released here.
+            if (wakeLock != null && wakeLock.IsHeld)
+            {
+                wakeLock.Release();
+            }
             if (duration <= 9)
             {
                 var powerManager = (PowerManager)GetSystemService(Context.PowerService);

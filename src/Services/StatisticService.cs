@@ -38,6 +38,7 @@ namespace Droid.PomodoroTimer.Services
         {
             lock (LockRecords)
             {
+                this.LoadStatistics();
                 this.records.Remove(record);
                 this.Save();
             }
@@ -56,6 +57,12 @@ namespace Droid.PomodoroTimer.Services
                     // Loads before saving so that a save made before any read still writes the
                     // stored history and not just the in-memory collection.
                     this.LoadStatistics();
+                    // After a failed load memory holds only what this run added; writing it would
+                    // overwrite the stored history.
+                    if (!this.statisticLoaded)
+                    {
+                        return;
+                    }
 
                     // Each save re-sorts newest first, so the stored list and later reads are
                     // always in descending date order.
@@ -150,7 +157,7 @@ namespace Droid.PomodoroTimer.Services
 
         /// <summary>
         /// Runs once per service instance; after a failed or null load it falls back to an empty
-        /// list, and a save made after that overwrites the stored history with it.
+        /// list, which Save writes only after a null load.
         /// </summary>
         private void LoadStatistics()
         {

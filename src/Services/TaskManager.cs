@@ -112,15 +112,15 @@ namespace Droid.PomodoroTimer.Services
         }
 
         /// <summary>
-        /// If the ID is not an active task, null is added to the archived list before the Archived
-        /// assignment throws.
+        /// If the ID is not an active task, the Archived assignment throws before either list
+        /// changes.
         /// </summary>
         internal void ArchiveTask(string taskId)
         {
             var taskToArchive = this.activeTasks.FirstOrDefault(t => t.Id == taskId);
+            taskToArchive.Archived = true;
             this.activeTasks.Remove(taskToArchive);
             this.archivedTasks.Add(taskToArchive);
-            taskToArchive.Archived = true;
             this.SaveTask();
         }
 
