@@ -132,7 +132,7 @@ namespace Droid.PomodoroTimer
 						emptyAlert.Create().Show(); 
 						return; 
 					} cl.TrackAction("RenameCategory");
-				categoryManager.RenameTask(category.Id, input.Text); 
+				categoryManager.RenameCategory(category.Id, input.Text); 
 				UpdateCategories(); });
 			alert.SetNegativeButton(this.Resources.GetString(Resource.String.buttonCancel), (s, ev) => { });
 			alert.Create().Show();

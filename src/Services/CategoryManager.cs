@@ -105,14 +105,5 @@ namespace Droid.PomodoroTimer.Services
         {
             return this.categories.FirstOrDefault(c => c.Id == categoryId);
         }
-
-        /// <summary>
-        /// Despite its name this renames a category, the same as RenameCategory.
-        /// </summary>
-        internal void RenameTask(string id, string text)
-        {
-            this.GetCategory(id).Name = text;
-            this.persistenceService.SaveCategories(this.categories);
-        }
     }
 }
