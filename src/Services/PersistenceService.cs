@@ -54,11 +54,11 @@ namespace Droid.PomodoroTimer.Services
 
 				lock (LockFile)
 				{
-					IFile taskFile = FileSystem.Current.LocalStorage.GetFileAsync(fileName).Result;
+					IFile file = FileSystem.Current.LocalStorage.GetFileAsync(fileName).Result;
 
-					if (taskFile != null)
+					if (file != null)
 					{
-						return JsonConvert.DeserializeObject<Collection<T>>(taskFile.ReadAllTextAsync().Result);
+						return JsonConvert.DeserializeObject<Collection<T>>(file.ReadAllTextAsync().Result);
 					}
 				}
 			}
@@ -83,10 +83,10 @@ namespace Droid.PomodoroTimer.Services
 				lock (LockFile)
 				{
 					// ReplaceExisting overwrites the whole file each save.
-					IFile taskFile = FileSystem.Current.LocalStorage.CreateFileAsync(fileName,
+					IFile file = FileSystem.Current.LocalStorage.CreateFileAsync(fileName,
 						CreationCollisionOption.ReplaceExisting).Result;
 
-					taskFile.WriteAllTextAsync(output).Wait();
+					file.WriteAllTextAsync(output).Wait();
 				}
 			}
 			catch (Exception e)

@@ -94,7 +94,7 @@ namespace Droid.PomodoroTimer.Services
             }
         }
 
-        internal Collection<StatisticsCompilation> GetCategoryStatisticByDay(string categoryId, DateTime dateTime1, DateTime dateTime2)
+        internal Collection<StatisticsCompilation> GetCategoryStatisticByDay(string categoryId, DateTime startDate, DateTime endDate)
         {
             lock (LockRecords)
             {
@@ -102,8 +102,8 @@ namespace Droid.PomodoroTimer.Services
                 Collection<StatisticsCompilation> statisticsForThisWeek = new Collection<StatisticsCompilation>();
 
                 var includeIncompleteSessions = bool.Parse(SettingsService.LoadGlobalSetting(Application.Context, "IncludeIncompleteSession", "true"));
-                var currentDate = dateTime2;
-                var numberOfDays = (dateTime2 - dateTime1).TotalDays;
+                var currentDate = endDate;
+                var numberOfDays = (endDate - startDate).TotalDays;
 
                 var taskManager = IoCService.Container.Resolve<TaskManager>();
                 var tasksInCategory = taskManager.RetrieveTasks().Where(t => t.CategoryId == categoryId);
@@ -111,7 +111,7 @@ namespace Droid.PomodoroTimer.Services
                 // Matches by task ID among active tasks only, so sessions of archived tasks are
                 // left out of category totals.
                 var filteredRecords = this.records.Where(r => tasksInCategory.FirstOrDefault(t => t.Id == r.TaskId) != null);
-                // Counts days from dateTime2 back to dateTime1 inclusive, newest first; for
+                // Counts days from endDate back to startDate inclusive, newest first; for
                 // example Mar 7 to Mar 1 is 6 days and gives 7 entries.
                 for (int i = 0; i <= numberOfDays; ++i)
                 {
@@ -257,7 +257,7 @@ namespace Droid.PomodoroTimer.Services
             }
         }
 
-        public StatisticsCompilation GetAllTimeStatisticsForTask(string taskId, DateTime dateTime1, DateTime dateTime2)
+        public StatisticsCompilation GetAllTimeStatisticsForTask(string taskId, DateTime startDate, DateTime endDate)
         {
             lock (LockRecords)
             {
@@ -273,9 +273,9 @@ namespace Droid.PomodoroTimer.Services
                 {
                     // The bounds are compared against the record's date with time dropped, so both
                     // are inclusive when passed as midnight dates.
-                    if (record.Date.Date >= dateTime1)
+                    if (record.Date.Date >= startDate)
                     {
-                        if (record.Date.Date <= dateTime2)
+                        if (record.Date.Date <= endDate)
                         {
                             if (record.Completed || includeIncompleteSessions)
                             {
@@ -305,7 +305,7 @@ namespace Droid.PomodoroTimer.Services
             }
         }
 
-        public StatisticsCompilation GetAllTimeStatisticsForCategory(string categoryId, DateTime dateTime1, DateTime dateTime2)
+        public StatisticsCompilation GetAllTimeStatisticsForCategory(string categoryId, DateTime startDate, DateTime endDate)
         {
             lock (LockRecords)
             {
@@ -322,9 +322,9 @@ namespace Droid.PomodoroTimer.Services
                 var filteredRecords = this.records.Where(r => tasksInCategory.FirstOrDefault(t => t.Id == r.TaskId) != null);
                 foreach (var record in filteredRecords)
                 {
-                    if (record.Date.Date >= dateTime1)
+                    if (record.Date.Date >= startDate)
                     {
-                        if (record.Date.Date <= dateTime2)
+                        if (record.Date.Date <= endDate)
                         {
                             if (record.Completed || includeIncompleteSessions)
                             {
@@ -354,7 +354,7 @@ namespace Droid.PomodoroTimer.Services
             }
         }
 
-        public Collection<StatisticsCompilation> GetTaskStatisticByDay(string taskId,DateTime dateTime1, DateTime dateTime2)
+        public Collection<StatisticsCompilation> GetTaskStatisticByDay(string taskId,DateTime startDate, DateTime endDate)
         {
             lock (LockRecords)
             {
@@ -362,8 +362,8 @@ namespace Droid.PomodoroTimer.Services
                 Collection<StatisticsCompilation> statisticsForThisWeek = new Collection<StatisticsCompilation>();
 
                 var includeIncompleteSessions = bool.Parse(SettingsService.LoadGlobalSetting(Application.Context, "IncludeIncompleteSession", "true"));
-                var currentDate = dateTime2;
-                var numberOfDays = (dateTime2 - dateTime1).TotalDays;
+                var currentDate = endDate;
+                var numberOfDays = (endDate - startDate).TotalDays;
                 var filteredRecords = this.records.Where(r => r.TaskId == taskId);
                 for (int i = 0; i <= numberOfDays; ++i)
                 {
