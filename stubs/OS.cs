@@ -22,7 +22,7 @@ namespace Android.OS
             "Bundle[{" + string.Join(", ", values.Select(v => v.Key + "=" + (v.Value is string[] a ? "[" + string.Join(", ", a) + "]" : v.Value))) + "}]";
     }
 
-    public enum BuildVersionCodes { P = 28 }
+    public enum BuildVersionCodes { O = 26, P = 28 }
 
     public static class Build
     {

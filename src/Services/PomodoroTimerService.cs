@@ -406,7 +406,7 @@ namespace Droid.PomodoroTimer.Services
             notificationManager.CancelAll();
             UpdateWidgets();
             // StopForeground is only called on API level 26 and above.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 StopForeground(true);
             }
@@ -514,16 +514,16 @@ namespace Droid.PomodoroTimer.Services
             float totalSeconds;
             if (IsInBreak)
             {
-                totalSeconds = (float)(SettingsService.PomodoroBreakDurationInMinutes * 60) + addTimeCount * 60;
+                totalSeconds = SettingsService.PomodoroBreakDurationInMinutes * 60 + addTimeCount * 60;
             }
             else if (IsInLongBreak)
             {
-                totalSeconds = (float)(SettingsService.PomodoroLongBreakDurationInMinutes * 60) + addTimeCount * 60;
+                totalSeconds = SettingsService.PomodoroLongBreakDurationInMinutes * 60 + addTimeCount * 60;
 
             }
             else
             {
-                totalSeconds = (float)(SettingsService.WorkDurationInMinutes * 60) + addTimeCount * 60;
+                totalSeconds = SettingsService.WorkDurationInMinutes * 60 + addTimeCount * 60;
             }
             return totalSeconds;
         }
@@ -538,8 +538,7 @@ namespace Droid.PomodoroTimer.Services
             float totalTime = GetTotalTime();
 
             // This is the remaining share, not the elapsed share. 300 s left of 1500 s gives 20.
-            var progress = ((remainingTime) / totalTime) * 100;
-            return progress;
+            return (remainingTime / totalTime) * 100;
         }
 
 
@@ -745,7 +744,7 @@ namespace Droid.PomodoroTimer.Services
                     {
                         // While paused there is no running end time, so Counter comes from the
                         // seconds saved by Pause.
-                        Counter = TimeSpan.FromSeconds((double)timeLeft);
+                        Counter = TimeSpan.FromSeconds(timeLeft);
                         UpdateWidgets();
                         StatusChanged?.Invoke(this, new EventArgs());
                         return StartCommandResult.Sticky;

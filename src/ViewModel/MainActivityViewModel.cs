@@ -264,7 +264,7 @@ namespace Droid.PomodoroTimer.ViewModel
                     // The float divisor keeps this from being integer division. The value is the
                     // remaining share, counting down from 100. Example: 25-minute work plus one
                     // added minute is 1560 s, and 780 s left gives 50.
-                    TimerProgress = (float)(currentTimerDuration / initialTimerDuration * 100f);
+                    TimerProgress = currentTimerDuration / initialTimerDuration * 100f;
                 }
             }
             else if (isPaused)

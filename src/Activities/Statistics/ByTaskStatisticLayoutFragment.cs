@@ -182,7 +182,7 @@ namespace Droid.PomodoroTimer.Activities.Statistics
 			chart.Series.Add(series);
 
 			// List rows left without a chart slice keep their default Color.
-			statisticsByTaskItemAdapter.Update(orderedStatistics.ToList());
+			statisticsByTaskItemAdapter.Update(orderedStatistics);
 		}
 
 		/// <summary>
