@@ -169,10 +169,10 @@ namespace Droid.PomodoroTimer
 		{
 			// Non-donors may hold at most three categories: with 3 existing, adding is refused;
 			// with 2, the fourth attempt is the one refused.
-			int num = IoCService.Container.Resolve<CategoryManager>().RetrieveCategories().Count;
+			int numberOfCategories = IoCService.Container.Resolve<CategoryManager>().RetrieveCategories().Count;
 
 			// Donors skip the limit entirely.
-			if(num >= 3 && !IoCService.Container.Resolve<PurchaseService>().UserAlreadyDonated())
+			if(numberOfCategories >= 3 && !IoCService.Container.Resolve<PurchaseService>().UserAlreadyDonated())
 			{
 				AlertDialog.Builder alert = new AlertDialog.Builder(this);
 				alert.SetTitle("NorreRix");
@@ -187,7 +187,7 @@ namespace Droid.PomodoroTimer
 				return;
 			}
 
-			AlertDialog.Builder alert3 = new AlertDialog.Builder(this);
+			AlertDialog.Builder addCategoryAlert = new AlertDialog.Builder(this);
 
 			FrameLayout container = new FrameLayout(this);
 			container.SetPadding(40, 40, 40, 40);
@@ -196,11 +196,11 @@ namespace Droid.PomodoroTimer
 			input.InputType = Android.Text.InputTypes.TextFlagCapWords;
 			container.AddView(input);
 
-			alert3.SetTitle(this.Resources.GetString(Resource.String.enterCategoryName));
-			alert3.SetView(container);
-			alert3.SetCancelable(true);
+			addCategoryAlert.SetTitle(this.Resources.GetString(Resource.String.enterCategoryName));
+			addCategoryAlert.SetView(container);
+			addCategoryAlert.SetCancelable(true);
 
-			alert3.SetPositiveButton(this.Resources.GetString(Resource.String.buttonOk), (s, ev) => { 
+			addCategoryAlert.SetPositiveButton(this.Resources.GetString(Resource.String.buttonOk), (s, ev) => { 
 				
 				// An empty name closes the dialog without adding anything; the user has to tap add
 				// again.
@@ -233,8 +233,8 @@ namespace Droid.PomodoroTimer
 				}
 			});
 
-			alert3.SetNegativeButton(this.Resources.GetString(Resource.String.buttonCancel), (s, ev) => { });
-			alert3.Create().Show();
+			addCategoryAlert.SetNegativeButton(this.Resources.GetString(Resource.String.buttonCancel), (s, ev) => { });
+			addCategoryAlert.Create().Show();
 		}
 
 		public override bool OnOptionsItemSelected(IMenuItem item)

@@ -164,8 +164,8 @@ namespace Droid.PomodoroTimer.Activities.About
 				}
 				break;
 			case 3:
-				Intent intentT = new Intent(Intent.ActionView, Android.Net.Uri.Parse("https://twitter.com/norrerix_io"));
-				this.StartActivity(intentT);
+				Intent followUsIntent = new Intent(Intent.ActionView, Android.Net.Uri.Parse("https://twitter.com/norrerix_io"));
+				this.StartActivity(followUsIntent);
 				break;
 			case 4:
 				
@@ -174,8 +174,8 @@ namespace Droid.PomodoroTimer.Activities.About
 				// than crashing the screen.
 				try
 				{
-					Intent intentH = new Intent(Intent.ActionView, Android.Net.Uri.Parse("https://norrerix.oneskyapp.com/collaboration/project?id=141273"));
-					this.StartActivity(intentH);
+					Intent helpTranslateIntent = new Intent(Intent.ActionView, Android.Net.Uri.Parse("https://norrerix.oneskyapp.com/collaboration/project?id=141273"));
+					this.StartActivity(helpTranslateIntent);
 				}
 				catch (System.Exception ex)
 				{
