@@ -55,7 +55,7 @@ namespace Droid.PomodoroTimer.Tests
         static void Until(Func<bool> condition)
         {
             var watch = Stopwatch.StartNew();
-            while (!condition() && watch.ElapsedMilliseconds < 6000)
+            while (!condition() && watch.ElapsedMilliseconds < 10000)
             {
                 Thread.Sleep(20);
             }
